@@ -113,9 +113,9 @@ namespace LanraRio
         {
             if(DecimalSeparatorType == DecimalSeparatorType.Comma)
             {
-                DecimalSeparatorType = DecimalSeparatorType.Point;
+                DecimalSeparatorType = DecimalSeparatorType.Dot;
             }
-            else if(DecimalSeparatorType == DecimalSeparatorType.Point)
+            else if(DecimalSeparatorType == DecimalSeparatorType.Dot)
             {
                 DecimalSeparatorType = DecimalSeparatorType.Comma;
             }

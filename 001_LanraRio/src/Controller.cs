@@ -1581,7 +1581,7 @@ namespace LanraRio
 
 		void ViewSetEngineCheckImage()
 		{
-			var engineCheckValue = engineStatusInquirer.Values[StatusValueType.EngineCheck];
+			var engineCheckValue = engineStatusInquirer.Values[StatusValueType.DtcCode];
 			// Any non-empty text on the engine-check value turns the image on. Both null and ""
 			// count as no check.
 			var textValueNotEmpty = engineCheckValue.TextValue != null && engineCheckValue.TextValue != "";
@@ -1598,33 +1598,33 @@ namespace LanraRio
 		{
 			view.SetTermometerValue(
 				LanraRioActivityTermometerType.Engine, 
-				engineStatusInquirer.Values[StatusValueType.EngineTemperature].Value);
+				engineStatusInquirer.Values[StatusValueType.TempEngine].Value);
 			
 			view.SetTermometerValue(
 				LanraRioActivityTermometerType.Exhaust, 
-				engineStatusInquirer.Values[StatusValueType.ExhaustTemperature].Value);
+				engineStatusInquirer.Values[StatusValueType.TempExhaust].Value);
 			
 			view.SetTermometerValue(
 				LanraRioActivityTermometerType.Intake, 
-				engineStatusInquirer.Values[StatusValueType.IntakeTemperature].Value);
+				engineStatusInquirer.Values[StatusValueType.TempIntake].Value);
 		}
 
 		void ViewSetGaugesValues ()
 		{
 			view.SetGaugeValue(
 				LanraRioActivityGaugeType.Pressure, 
-				engineStatusInquirer.Values[StatusValueType.IntakeAirPressure].Value);
+				engineStatusInquirer.Values[StatusValueType.Pressure].Value);
 
 			view.SetGaugeValue(
 				LanraRioActivityGaugeType.Rpm, 
-				engineStatusInquirer.Values[StatusValueType.EngineRpm].Value);
+				engineStatusInquirer.Values[StatusValueType.Rpm].Value);
 
 			view.SetGaugeValue(LanraRioActivityGaugeType.Afr, 
 				engineStatusInquirer.Values[StatusValueType.Afr].Value);
 
 			view.SetGaugeValue(
 				LanraRioActivityGaugeType.Throttle, 
-				engineStatusInquirer.Values[StatusValueType.ThrottleValveAngle].Value);
+				engineStatusInquirer.Values[StatusValueType.Throttle].Value);
 		}
 
 		/// <summary>
@@ -1763,7 +1763,7 @@ namespace LanraRio
 		/// </summary>
 		void ViewSetGaugesBoundariesBackgroundsAndScales()
 		{
-			if (configuration.AfrUnitType == AfrUnitType.Afr)
+			if (configuration.AfrUnitType == AfrUnitType.AirFuelRatio)
 			{
 				view.SetGaugeBackgroundResource(LanraRioActivityGaugeType.Afr, 
 				    Resource.Drawable.afr_afr_gauge);
@@ -1778,7 +1778,7 @@ namespace LanraRio
 				view.SetGaugeMaximumValue(LanraRioActivityGaugeType.Afr, 1.36f);
 			}
 			
-			if (configuration.PressureUnitType == PressureUnitType.Kpa)
+			if (configuration.PressureUnitType == PressureUnitType.KPa)
 			{
 				view.SetGaugeBackgroundResource(LanraRioActivityGaugeType.Pressure, 
 				    Resource.Drawable.pres_kpa_gauge);
@@ -1786,7 +1786,7 @@ namespace LanraRio
 				view.SetGaugeMaximumValue(LanraRioActivityGaugeType.Pressure, 25);
 				view.SetGaugeValueScale(LanraRioActivityGaugeType.Pressure, 10);
 			}
-			else if (configuration.PressureUnitType == PressureUnitType.Psi)
+			else if (configuration.PressureUnitType == PressureUnitType.PSI)
 			{
 				view.SetGaugeBackgroundResource(LanraRioActivityGaugeType.Pressure, 
 				    Resource.Drawable.pres_psi_gauge);

@@ -22,8 +22,6 @@ namespace Android.Locations
 	public interface ILocationListener
 	{
 		void OnLocationChanged(Location location);
-		void OnProviderDisabled(string provider);
-		void OnProviderEnabled(string provider);
 	}
 
 	public class LocationManager

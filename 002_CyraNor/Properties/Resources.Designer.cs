@@ -91,5 +91,7 @@ namespace CyraNor.Properties {
 		public static string ViewUserActionSwitchableOn => ResourceManager.GetString(nameof(ViewUserActionSwitchableOn), resourceCulture);
 		public static string ViewUserActionTemperatureUnitChanged => ResourceManager.GetString(nameof(ViewUserActionTemperatureUnitChanged), resourceCulture);
 		public static string ViewUserPleaseSignIn => ResourceManager.GetString(nameof(ViewUserPleaseSignIn), resourceCulture);
+		public static string ViewUserSignInMessage => ResourceManager.GetString(nameof(ViewUserSignInMessage), resourceCulture);
+		public static string ViewUserSignInTitle => ResourceManager.GetString(nameof(ViewUserSignInTitle), resourceCulture);
 	}
 }

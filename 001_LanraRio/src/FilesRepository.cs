@@ -42,18 +42,21 @@ namespace LanraRio
 		}
 
 		/// <summary>
-		/// Writes the description, and the values when the log holds them.
+		/// Writes the description, and the values beside it when the log holds them.
 		/// </summary>
 		public void SaveLog(Log log)
 		{
-			if (log.ValuesData != null)
+			byte[] valuesData = log.ValuesData;
+			if (valuesData != null)
 			{
-				File.WriteAllBytes(Path.Combine(logsPath, log.FileName), log.ValuesData);
+				File.WriteAllBytes(Path.Combine(logsPath, log.FileName), valuesData);
 			}
+			log.ValuesData = null;
 			using (var stream = File.Create(GetDescriptionPath(log)))
 			{
 				logSerializer.Serialize(stream, log);
 			}
+			log.ValuesData = valuesData;
 		}
 
 		public byte[] ReadLogValues(Log log)

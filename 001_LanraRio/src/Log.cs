@@ -1,4 +1,3 @@
-using System.Xml.Serialization;
 using CyraNor;
 
 namespace LanraRio
@@ -29,12 +28,6 @@ namespace LanraRio
 		{
 			get { return DataSize; }
 		}
-
-		/// <summary>
-		/// The values are kept beside the description, not in it.
-		/// </summary>
-		[XmlIgnore]
-		public override byte[] ValuesData { get; set; }
 
 		public override string ToString()
 		{

@@ -55,6 +55,22 @@ namespace LanraRio
 			Request(HttpMethod.Post, "register", userName, password, null, finished);
 		}
 
+		/// <summary>
+		/// Uploads the log with its values and notes.
+		/// </summary>
+		public void UploadLog(User user, Log log, Action<bool> finished)
+		{
+			Request(HttpMethod.Post, "logs", user.UserName, user.Password, log, finished);
+		}
+
+		/// <summary>
+		/// Sends the own device and answers every device the server knows, the own one last.
+		/// </summary>
+		public void ExchangeDevices(User user, RemoteDevice ownDevice, Action<List<RemoteDevice>> finished)
+		{
+			Request(HttpMethod.Post, "devices", user.UserName, user.Password, ownDevice, finished);
+		}
+
 		void Request<T>(HttpMethod method, string path, string userName, string password, object body, Action<T> finished)
 		{
 			Task.Run(() =>

@@ -96,7 +96,7 @@ namespace LanraRio
 				own.OnlineLog = onlineLogManager.GetOnlineLog();
 			}
 
-			server.ExchangeDevices(own, devices =>
+			server.ExchangeDevices(userManager.User, own, devices =>
 			{
 				exchanging = false;
 				if (devices == null)

@@ -3,6 +3,9 @@
 // answers are XmlSerializer XML of CyraNor types, errors a status code with a plain-text message.
 //   GET  /signin    -> List<UserRole> of every RoleName (401 on a wrong user name or password)
 //   POST /register  -> bool true; adds the user with no roles and saves the file (409 when taken)
+//   POST /logs      <- the uploaded log's XML, stored in the folder "logs" beside the users file -> bool true
+//   POST /devices   <- the user's own RemoteDevice -> List<RemoteDevice>: every device, answered by CyraNor's
+//                      RemoteDevicesManager and ServerMessagesManager (messages relayed once)
 using System;
 using System.IO;
 using System.Linq;
@@ -20,6 +23,7 @@ namespace CyraNorServer
 	{
 		readonly HttpListener listener = new HttpListener();
 		readonly string usersPath;
+		public readonly RemoteDevicesManager Devices = new RemoteDevicesManager { MessagesManager = new ServerMessagesManager() };
 
 		StandInServer(int port, string usersPath)
 		{
@@ -94,13 +98,14 @@ namespace CyraNorServer
 			{
 				XDocument users = XDocument.Load(usersPath);
 				XElement user = users.Root.Elements("user").FirstOrDefault(u => (string)u.Attribute("name") == name);
-				switch (request.HttpMethod + " " + request.Url.AbsolutePath)
+				string requestName = request.HttpMethod + " " + request.Url.AbsolutePath;
+				if (requestName != "POST /register" && (user == null || (string)user.Attribute("password") != password))
+				{
+					throw new RequestException(401, "Wrong user name or password");
+				}
+				switch (requestName)
 				{
 					case "GET /signin":
-						if (user == null || (string)user.Attribute("password") != password)
-						{
-							throw new RequestException(401, "Wrong user name or password");
-						}
 						string[] roles = ((string)user.Attribute("roles") ?? "").Split(' ');
 						return Enum.GetValues<RoleName>()
 							.Select(r => new UserRole { RoleName = r, InRole = roles.Contains(r.ToString()) }).ToList();
@@ -116,6 +121,17 @@ namespace CyraNorServer
 						users.Root.Add(new XElement("user", new XAttribute("name", name), new XAttribute("password", password), new XAttribute("roles", "")));
 						users.Save(usersPath);
 						return true;
+					case "POST /logs":
+						string logsPath = Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(Path.GetFullPath(usersPath)), "logs")).FullName;
+						using (var file = File.Create(Path.Combine(logsPath, name + "_" + DateTime.UtcNow.Ticks + ".xml")))
+						{
+							request.InputStream.CopyTo(file);
+						}
+						return true;
+					case "POST /devices":
+						var device = (RemoteDevice)new XmlSerializer(typeof(RemoteDevice)).Deserialize(request.InputStream);
+						device.UserName = name;
+						return Devices.UpdateDeviceStatusAndGetDevices(device);
 					default:
 						throw new RequestException(404, "Unknown request " + request.HttpMethod + " " + request.Url.AbsolutePath);
 				}

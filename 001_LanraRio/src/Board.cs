@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -44,7 +45,7 @@ namespace LanraRio
 
 		// Logging kinds as the board names them; the index is the start request's payload.
 		static readonly string[] LoggingNames = { "Engine", "CANMessages", "CANAll250", "CANAll500" };
-		const int NotLogging = -1, LoggingEngine = 0, ProgramChunkSize = 256;
+		const int NotLogging = -1, LoggingEngine = 0, ProgramChunkSize = 256, LogChunkSize = 4096;
 		// Programs before 2.00 have no loader, so such a board cannot take an update over Bluetooth.
 		static readonly ProgramNumber FirstUpdatableProgram = new ProgramNumber(2, 0);
 
@@ -57,6 +58,7 @@ namespace LanraRio
 		IBoardBluetoothConnector connector;
 		UserManager userManager;
 		int logging = NotLogging;
+		string serialNumber;
 
 		public IBoardBluetoothConnector Connector
 		{
@@ -194,6 +196,7 @@ namespace LanraRio
 			EcuType = (LogEcuType)Enum.Parse(typeof(LogEcuType), fields["Ecu"]);
 			DataVersion = (LogDataVersionType)Enum.Parse(typeof(LogDataVersionType), fields["DataVersion"]);
 			IsConnectedWithEcu = fields["EcuConnected"] == "1";
+			serialNumber = fields["Serial"];
 			Vin = fields["Vin"];
 			EngineNumber = fields["EngineNumber"];
 			DealerMode = fields["DealerMode"] == "1";
@@ -300,6 +303,78 @@ namespace LanraRio
 				Fire(StatusReceived);
 				Fire(changed);
 			});
+		}
+		#endregion
+
+		#region logs
+		/// <summary>
+		/// The board's logs; an empty list when they could not be read.
+		/// </summary>
+		public void ReadLogsList(Action<List<Log>> finished)
+		{
+			RunOffUiThread(() =>
+			{
+				var logs = new List<Log>();
+				Try(() => logs = Lines(Request('G')).Select(ParseLog).ToList());
+				finished(logs);
+			});
+		}
+
+		Log ParseLog(string line)
+		{
+			var fields = line.Split(';');
+			var log = new Log
+			{
+				Location = LogLocation.OnBoard,
+				Number = int.Parse(fields[0]),
+				Type = (LogType)Enum.Parse(typeof(LogType), fields[1]),
+				DataVersionType = (LogDataVersionType)Enum.Parse(typeof(LogDataVersionType), fields[2]),
+				EcuType = (LogEcuType)Enum.Parse(typeof(LogEcuType), fields[3]),
+				SpeedType = (LogSpeedType)Enum.Parse(typeof(LogSpeedType), fields[4]),
+				DataSize = int.Parse(fields[5]),
+				CreationDate = DateTime.SpecifyKind(DateTime.ParseExact(fields[6], "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture), DateTimeKind.Utc).ToLocalTime(),
+				SerialNumber = serialNumber,
+				Vin = Vin,
+				EngineNumber = EngineNumber
+			};
+			if (log.IsConvertableToCsv)
+			{
+				log.ValuePacketsCount = log.DataSize / LogDataVersion.GetValuePacketSize(log.DataVersionType);
+			}
+			return log;
+		}
+
+		public int GetLogChunksCount(Log log)
+		{
+			return (log.DataSize + LogChunkSize - 1) / LogChunkSize;
+		}
+
+		/// <summary>
+		/// Reads the log's values in chunks, raising progressed(1) after each; finished gets null when
+		/// the reading failed.
+		/// </summary>
+		public void ReadLog(Log log, Action<int> progressed, Action<byte[]> finished)
+		{
+			RunOffUiThread(() =>
+			{
+				var data = new MemoryStream();
+				bool read = Try(() =>
+				{
+					while (data.Length < log.DataSize)
+					{
+						var chunk = Request('R', BitConverter.GetBytes((ushort)log.Number).Concat(BitConverter.GetBytes((int)data.Length)).ToArray());
+						if (chunk.Length == 0) throw new IOException("The log ended early");
+						data.Write(chunk);
+						progressed(1);
+					}
+				});
+				finished(read ? data.ToArray() : null);
+			});
+		}
+
+		public void DeleteLog(Log log, Action<bool> finished)
+		{
+			RunOffUiThread(() => finished(Try(() => Request('D', BitConverter.GetBytes((ushort)log.Number)))));
 		}
 		#endregion
 

@@ -38,6 +38,11 @@ namespace LanraRio
 
 		public EngineValuesCollection Values { get; set; }
 
+		/// <summary>
+		/// The latest status line as the board sent it; null while none is coming.
+		/// </summary>
+		public byte[] LastStatusData { get; private set; }
+
 		public Configuration Configuration
 		{
 			set
@@ -67,12 +72,14 @@ namespace LanraRio
 		void HandleBoardDisconnected()
 		{
 			timer.Stop();
+			LastStatusData = null;
 			Values.SetDisconnectedValues();
 		}
 
 		void HandleTimerElapsed(object sender, ElapsedEventArgs e)
 		{
 			var line = board.IsConnectedWithEcu ? board.ReadStatusLine() : null;
+			LastStatusData = line;
 			if (line != null)
 			{
 				converter.InitializeConversion(line);

@@ -5,7 +5,8 @@ namespace LanraRio
 {
 	/// <summary>
 	/// Sends the live values to the server: while it is on, each exchange carries the latest
-	/// status line of the board as the online log.
+	/// status line of the board as the online log. It needs the live values of a connected board
+	/// and the role Technician; a disconnect turns it off.
 	/// </summary>
 	public class OnlineLogManager
 	{
@@ -50,7 +51,7 @@ namespace LanraRio
 			{
 				SetTurnedOn(false);
 			}
-			else if (!board.IsConnected)
+			else if (engineStatusInquirer.LastStatusData == null)
 			{
 				FireFailed("ViewOnlineLogErrorBoardNotConnected");
 			}
@@ -84,19 +85,6 @@ namespace LanraRio
 			TurnedOn = turnedOn;
 			FireChanged();
 			serverConnector.Refresh();
-		}
-
-		/// <summary>
-		/// The latest status line, in the board's layout.
-		/// </summary>
-		public OnlineLog GetOnlineLog()
-		{
-			return new OnlineLog
-			{
-				DataVersion = board.DataVersionType,
-				EcuType = board.EcuType,
-				Data = engineStatusInquirer.LastStatusData
-			};
 		}
 
 		void FireChanged()

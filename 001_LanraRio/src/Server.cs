@@ -89,9 +89,10 @@ namespace LanraRio
 							Convert.ToBase64String(Encoding.UTF8.GetBytes(userName + ":" + password)));
 						if (body != null)
 						{
-							var writer = new StringWriter();
-							new XmlSerializer(body.GetType()).Serialize(writer, body);
-							request.Content = new StringContent(writer.ToString(), Encoding.UTF8, "application/xml");
+							var xml = new MemoryStream();
+							new XmlSerializer(body.GetType()).Serialize(xml, body);
+							request.Content = new ByteArrayContent(xml.ToArray());
+							request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/xml");
 						}
 						using (HttpResponseMessage response = client.Send(request))
 						{

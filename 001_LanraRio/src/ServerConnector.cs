@@ -19,6 +19,7 @@ namespace LanraRio
 		const int ExchangeInterval = 3000;
 
 		Board board;
+		EngineStatusInquirer engineStatusInquirer;
 		Server server;
 		UserManager userManager;
 		OnlineLocationInquirer onlineLocationInquirer;
@@ -29,7 +30,7 @@ namespace LanraRio
 		bool exchanging;
 
 		public Board Board { set { board = value; } }
-		public EngineStatusInquirer EngineStatusInquirer { set { } }
+		public EngineStatusInquirer EngineStatusInquirer { set { engineStatusInquirer = value; } }
 		public Server Server { set { server = value; } }
 		public OnlineLocationInquirer OnlineLocationInquirer { set { onlineLocationInquirer = value; } }
 		public OnlineLogManager OnlineLogManager { set { onlineLogManager = value; } }
@@ -93,7 +94,12 @@ namespace LanraRio
 			}
 			if (own.OnlineLogTurnedOn)
 			{
-				own.OnlineLog = onlineLogManager.GetOnlineLog();
+				own.OnlineLog = new OnlineLog
+				{
+					DataVersion = board.DataVersion,
+					EcuType = board.EcuType,
+					Data = engineStatusInquirer.LastStatusData
+				};
 			}
 
 			server.ExchangeDevices(userManager.User, own, devices =>

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace CyraNor {
 	public enum LogType { Engine, CAN, AllCAN }
@@ -17,7 +18,6 @@ namespace CyraNor {
 	/// Byte layouts and timing of the log data versions.
 	/// </summary>
 	public static class LogDataVersion {
-		// EcuPower and the three temperatures take one byte, every other value two.
 		static readonly StatusValueType[] sourceValuesOrderV20160315 = {
 			StatusValueType.EcuPower, StatusValueType.TempEngine, StatusValueType.TempExhaust, StatusValueType.TempIntake,
 			StatusValueType.Pressure, StatusValueType.Rpm, StatusValueType.Throttle, StatusValueType.Afr,
@@ -56,6 +56,14 @@ namespace CyraNor {
 		/// </summary>
 		public static IEnumerable<StatusValueType> GetDestinationValuesOrder(LogDataVersionType dataVersionType) {
 			return dataVersionType >= LogDataVersionType.v20171116 ? destinationValuesOrderV20171116 : destinationValuesOrderV20160315;
+		}
+
+		/// <summary>
+		/// Bytes of one line: EcuPower and the three temperatures take one byte, every other value two.
+		/// </summary>
+		public static int GetValuePacketSize(LogDataVersionType dataVersionType) {
+			return GetSourceValuesOrder(dataVersionType).Sum(t => t == StatusValueType.EcuPower || t == StatusValueType.TempEngine
+				|| t == StatusValueType.TempExhaust || t == StatusValueType.TempIntake ? 1 : 2);
 		}
 
 		public static int GetValuePacketsCountPerSecond(LogDataVersionType dataVersionType, LogSpeedType speedType) {

@@ -11,97 +11,9 @@ using Xunit;
 
 namespace LanraRio.Tests
 {
-	/// <summary>
-	/// The app's board objects, wired as Controller wires them, against the board stand-in on a free port.
-	/// </summary>
 	[Collection("Phone")]
-	public class BoardTests : IDisposable
+	public class BoardTests : PhoneTestBase
 	{
-		readonly string phoneData = Directory.CreateTempSubdirectory("phone").FullName;
-		readonly AndroidDataRepository dataRepository;
-		readonly BoardBluetoothConnector connector;
-		readonly UserManager userManager;
-		readonly Board board = new Board();
-		readonly EngineValuesCollection values = new EngineValuesCollection();
-		readonly EngineStatusInquirer inquirer = new EngineStatusInquirer { Interval = 100 };
-		BoardStandIn standIn;
-		string errors = "";
-
-		public BoardTests()
-		{
-			Environment.SetEnvironmentVariable("PHONE_DATA", phoneData);
-			dataRepository = new AndroidDataRepository
-			{
-				AssetManager = Application.Context.Assets,
-				SharedPreferences = Application.Context.GetSharedPreferences("LanraRio", FileCreationMode.Private),
-				RootFolderPath = Application.Context.FilesDir.AbsolutePath
-			};
-			var configuration = new Configuration { DataRepository = dataRepository };
-			BoardProgram.DataRepository = dataRepository;
-			connector = new BoardBluetoothConnector { DeviceName = "LanraRio", DefaultTimeout = 3000, BluetoothAdapter = BluetoothAdapter.DefaultAdapter };
-			userManager = new UserManager
-			{
-				DataRepository = dataRepository,
-				Server = new Server
-				{
-					InternetConnection = new AndroidInternetConnection
-					{
-						ConnectivityManager = (Android.Net.ConnectivityManager)Application.Context.GetSystemService(Context.ConnectivityService)
-					}
-				}
-			};
-			board.Connector = connector;
-			board.UserManager = userManager;
-			board.ErrorOccurred += name => errors += name + " ";
-			values.DataRepository = dataRepository;
-			values.Configuration = configuration;
-			inquirer.Board = board;
-			inquirer.Values = values;
-			inquirer.Configuration = configuration;
-		}
-
-		public void Dispose()
-		{
-			if (board.IsConnected)
-			{
-				Wait(h => board.Disconnected += h, board.Disconnect);
-			}
-			standIn?.Stop();
-			foreach (var name in new[] { "PHONE_DATA", "PHONE_PAIRED", "PHONE_BLUETOOTH" })
-			{
-				Environment.SetEnvironmentVariable(name, null);
-			}
-			Directory.Delete(phoneData, true);
-		}
-
-		void StartBoard(params string[] args)
-		{
-			standIn = BoardStandIn.Start(0, BoardOptions.Parse(args));
-			Environment.SetEnvironmentVariable("PHONE_PAIRED", "Other=127.0.0.1:1,LanraRio=127.0.0.1:" + standIn.Port);
-		}
-
-		/// <summary>
-		/// Hooks a handler on the event, runs the job and waits until the event comes.
-		/// </summary>
-		static void Wait(Action<Action> hook, Action job)
-		{
-			var done = new ManualResetEventSlim();
-			hook(done.Set);
-			job();
-			Assert.True(done.Wait(5000));
-		}
-
-		void SignIn(string name)
-		{
-			Wait(h => userManager.SignIn(name, name + "-pass", false, ok => h()), () => { });
-		}
-
-		void Connect(params string[] args)
-		{
-			StartBoard(args);
-			Wait(h => board.StatusReceived += h, board.Connect);
-		}
-
 		[Fact]
 		public void ConnectingIdentifiesTheBoardAndPollsDecodedLiveValues()
 		{

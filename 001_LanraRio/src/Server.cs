@@ -55,6 +55,22 @@ namespace LanraRio
 			Request(HttpMethod.Post, "register", userName, password, null, finished);
 		}
 
+		/// <summary>
+		/// Uploads the log with its values and notes.
+		/// </summary>
+		public void UploadLog(User user, Log log, Action<bool> finished)
+		{
+			Request(HttpMethod.Post, "logs", user.UserName, user.Password, log, finished);
+		}
+
+		/// <summary>
+		/// Sends the own device and answers every device the server knows, the own one last.
+		/// </summary>
+		public void ExchangeDevices(User user, RemoteDevice ownDevice, Action<List<RemoteDevice>> finished)
+		{
+			Request(HttpMethod.Post, "devices", user.UserName, user.Password, ownDevice, finished);
+		}
+
 		void Request<T>(HttpMethod method, string path, string userName, string password, object body, Action<T> finished)
 		{
 			Task.Run(() =>
@@ -73,9 +89,10 @@ namespace LanraRio
 							Convert.ToBase64String(Encoding.UTF8.GetBytes(userName + ":" + password)));
 						if (body != null)
 						{
-							var writer = new StringWriter();
-							new XmlSerializer(body.GetType()).Serialize(writer, body);
-							request.Content = new StringContent(writer.ToString(), Encoding.UTF8, "application/xml");
+							var xml = new MemoryStream();
+							new XmlSerializer(body.GetType()).Serialize(xml, body);
+							request.Content = new ByteArrayContent(xml.ToArray());
+							request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/xml");
 						}
 						using (HttpResponseMessage response = client.Send(request))
 						{

@@ -148,7 +148,7 @@ namespace LanraRioBoard
 					new Thread(() => Serve(client)) { IsBackground = true }.Start();
 				}
 			}
-			catch (SocketException) { }
+			catch (Exception e) when (e is SocketException || e is InvalidOperationException) { }
 		}
 
 		void Serve(TcpClient client)

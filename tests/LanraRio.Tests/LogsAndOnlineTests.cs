@@ -91,6 +91,7 @@ namespace LanraRio.Tests
 		{
 			public readonly UserManager UserManager;
 			public readonly OnlineLocationInquirer Location = new OnlineLocationInquirer(new LocationManager());
+			public readonly OnlineLogManager OnlineLog = new OnlineLogManager();
 			public readonly RemoteDevicesManager Devices = new RemoteDevicesManager();
 			public readonly ClientMessagesManager Messages = new ClientMessagesManager();
 			public readonly List<int> Received = new List<int>();
@@ -104,13 +105,15 @@ namespace LanraRio.Tests
 				};
 				var server = NewServer();
 				UserManager = new UserManager { DataRepository = dataRepository, Server = server };
-				var onlineLog = new OnlineLogManager { Board = board, EngineStatusInquirer = inquirer, UserManager = UserManager };
+				OnlineLog.Board = board;
+				OnlineLog.EngineStatusInquirer = inquirer;
+				OnlineLog.UserManager = UserManager;
 				var connector = new ServerConnector
 				{
 					Board = board, EngineStatusInquirer = inquirer, Server = server, UserManager = UserManager, OnlineLocationInquirer = Location,
-					OnlineLogManager = onlineLog, RemoteDevicesManager = Devices, MessagesManager = Messages
+					OnlineLogManager = OnlineLog, RemoteDevicesManager = Devices, MessagesManager = Messages
 				};
-				onlineLog.ServerConnector = connector;
+				OnlineLog.ServerConnector = connector;
 				Location.ServerConnector = connector;
 				Location.UserManager = UserManager;
 				Location.Configuration = new Configuration { DataRepository = dataRepository };
@@ -167,6 +170,27 @@ namespace LanraRio.Tests
 			Wait(h => phone.Location.Failed += r => h(), phone.Location.Switch);
 			Assert.Equal(expected, Assert.Single(reasons));
 			Assert.False(phone.Location.TurnedOn);
+		}
+	
+		[Fact]
+		public void AnActionNeedingARoleTheUserLacksIsRefusedAfterTheServerSaysSo()
+		{
+			var phone = new Phone("tomas", board, inquirer);
+			var actions = new UserActionsCollection
+			{
+				UserManager = phone.UserManager, Board = board, Configuration = configuration,
+				OnlineLocationInquirer = phone.Location, OnlineLogManager = phone.OnlineLog
+			};
+			var run = new List<UserActionType>();
+			actions.Run += a => run.Add(a.Type);
+			actions.RunAction(actions.GetUserActionsList().FindIndex(a => a.Type == UserActionType.ReadDTC));
+			Assert.Equal(new[] { UserActionType.ReadDTC }, run);
+
+			var refused = Wait<(UserAction, bool)>(done => actions.NoRoleToRun += (a, verified) => done((a, verified)),
+				() => actions.RunAction(actions.GetUserActionsList().FindIndex(a => a.Type == UserActionType.DealerMode)));
+			Assert.Equal((UserActionType.DealerMode, true), (refused.Item1.Type, refused.Item2));
+			Assert.False(actions.GetUserAction(UserActionType.DealerMode).Enabled);
+			Assert.Single(run);
 		}
 	}
 }

@@ -98,6 +98,18 @@ namespace LanraRio.Tests
 			Assert.True(done.Wait(5000));
 		}
 
+		/// <summary>
+		/// Runs the job and waits for the value its callback hands on.
+		/// </summary>
+		protected static T Wait<T>(Action<Action<T>> hook, Action job)
+		{
+			var done = new System.Threading.Tasks.TaskCompletionSource<T>();
+			hook(done.SetResult);
+			job();
+			Assert.True(done.Task.Wait(5000));
+			return done.Task.Result;
+		}
+
 		protected void SignIn(string name)
 		{
 			Wait(h => userManager.SignIn(name, name + "-pass", false, ok => h()), () => { });

@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+using Android.Content;
+using Android.Widget;
+
+namespace LanraRio
+{
+	/// <summary>
+	/// The spinner's rows are the recipients' names with the online marker (Recipient.ToString).
+	/// </summary>
+	public class ChatRecipientsAdapter : ArrayAdapter<Recipient>
+	{
+		private List<Recipient> recipientsList;
+
+		public ChatRecipientsAdapter(Context context, List<Recipient> recipientsList) : base(context, global::Android.Resource.Layout.SimpleListItem1, recipientsList)
+		{
+			this.recipientsList = recipientsList;
+		}
+
+		public Recipient GetRecipient(int position)
+		{
+			return this.recipientsList[position];
+		}
+
+		/// <summary>
+		/// -1 when no recipient has the user name.
+		/// </summary>
+		public int GetRecipientPosition(string userName)
+		{
+			return this.recipientsList.FindIndex(r => r.UserName == userName);
+		}
+	}
+}

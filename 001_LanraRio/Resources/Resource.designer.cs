@@ -41,6 +41,7 @@ namespace LanraRio
 		{
 			public const int actionsLayout = 2131165184;
 			public const int actionsListView = 2131165185;
+			public const int afrChart = 2131165257;
 			public const int alarmMaxValue = 2131165186;
 			public const int alarmMinValue = 2131165187;
 			public const int alarmName = 2131165188;
@@ -71,6 +72,7 @@ namespace LanraRio
 			public const int bankValue6 = 2131165213;
 			public const int bankValue7 = 2131165214;
 			public const int cancelAlarmButton = 2131165215;
+			public const int cancelLambdaCalibrationButton = 2131165256;
 			public const int chart = 2131165216;
 			public const int chatLayout = 2131165217;
 			public const int chatMessagesListView = 2131165218;
@@ -88,6 +90,9 @@ namespace LanraRio
 			public const int gaugesLayout = 2131165230;
 			public const int gaugesLinearLayout = 2131165231;
 			public const int gaugeThrottle = 2131165232;
+			public const int lambdaCalibrationA = 2131165253;
+			public const int lambdaCalibrationB = 2131165254;
+			public const int logNotes = 2131165266;
 			public const int logsLayout = 2131165233;
 			public const int logsListView = 2131165234;
 			public const int logStartStopButtonRec = 2131165235;
@@ -96,8 +101,17 @@ namespace LanraRio
 			public const int oneAndOnlyBankLabel = 2131165238;
 			public const int oneAndOnlyBankValue = 2131165239;
 			public const int oneAndOnlyValueBankLayout = 2131165240;
+			public const int password = 2131165259;
 			public const int recordLogButton = 2131165241;
+			public const int registerButton = 2131165262;
+			public const int registerPassword = 2131165264;
+			public const int registerUserButton = 2131165265;
+			public const int registerUserName = 2131165263;
 			public const int saveAlarmButton = 2131165242;
+			public const int saveLambdaCalibrationButton = 2131165255;
+			public const int saveLogNotesButton = 2131165267;
+			public const int savePassword = 2131165260;
+			public const int signInButton = 2131165261;
 			public const int tabhost = 2131165243;
 			public const int tempEngine = 2131165244;
 			public const int tempExhaust = 2131165245;
@@ -106,13 +120,19 @@ namespace LanraRio
 			public const int threeOutOfFourLinesBankLayout = 2131165248;
 			public const int twoLinesBankLayout = 2131165249;
 			public const int userAccount = 2131165250;
+			public const int userName = 2131165258;
 			public const int valuesLayout = 2131165251;
 			public const int vinValue = 2131165252;
 		}
 
 		public partial class Layout
 		{
+			public const int afrChartLayout = 2130903043;
+			public const int lambdaCalibrationLayout = 2130903042;
 			public const int LanraRioLayout = 2130903040;
+			public const int logNotesLayout = 2130903046;
+			public const int registerLayout = 2130903045;
+			public const int signInLayout = 2130903044;
 			public const int valueAlarmLayout = 2130903041;
 		}
 
@@ -120,9 +140,12 @@ namespace LanraRio
 		{
 			public const int app_name = 2131034112;
 			public const int cancel = 2131034114;
+			public const int register = 2131034119;
 			public const int save = 2131034115;
+			public const int save_password = 2131034117;
 			public const int send = 2131034116;
 			public const int server_address = 2131034113;
+			public const int sign_in = 2131034118;
 		}
 	}
 }

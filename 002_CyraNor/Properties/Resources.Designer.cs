@@ -55,7 +55,10 @@ namespace CyraNor.Properties {
 		public static string ViewCloseTitle => ResourceManager.GetString(nameof(ViewCloseTitle), resourceCulture);
 		public static string ViewConnectionWithBoardErrorOccurred => ResourceManager.GetString(nameof(ViewConnectionWithBoardErrorOccurred), resourceCulture);
 		public static string ViewConnectionWithServerFailedError => ResourceManager.GetString(nameof(ViewConnectionWithServerFailedError), resourceCulture);
+		public static string ViewDialogCancel => ResourceManager.GetString(nameof(ViewDialogCancel), resourceCulture);
+		public static string ViewDialogOk => ResourceManager.GetString(nameof(ViewDialogOk), resourceCulture);
 		public static string ViewErrorPrefix => ResourceManager.GetString(nameof(ViewErrorPrefix), resourceCulture);
+		public static string ViewLambdaCalibrationNotANumber => ResourceManager.GetString(nameof(ViewLambdaCalibrationNotANumber), resourceCulture);
 		public static string ViewLogCommandAddNotesBeforeUpload => ResourceManager.GetString(nameof(ViewLogCommandAddNotesBeforeUpload), resourceCulture);
 		public static string ViewLogCommandDelete => ResourceManager.GetString(nameof(ViewLogCommandDelete), resourceCulture);
 		public static string ViewLogCommandDeleteConfirmMessage => ResourceManager.GetString(nameof(ViewLogCommandDeleteConfirmMessage), resourceCulture);
@@ -79,6 +82,7 @@ namespace CyraNor.Properties {
 		public static string ViewOnlineLocationInquirerFailedTitle => ResourceManager.GetString(nameof(ViewOnlineLocationInquirerFailedTitle), resourceCulture);
 		public static string ViewOnlineLogChangedTitle => ResourceManager.GetString(nameof(ViewOnlineLogChangedTitle), resourceCulture);
 		public static string ViewOnlineLogErrorTitle => ResourceManager.GetString(nameof(ViewOnlineLogErrorTitle), resourceCulture);
+		public static string ViewRegisterDone => ResourceManager.GetString(nameof(ViewRegisterDone), resourceCulture);
 		public static string ViewServerPleaseTurnOnInternetConnection => ResourceManager.GetString(nameof(ViewServerPleaseTurnOnInternetConnection), resourceCulture);
 		public static string ViewUserAccountSignIn => ResourceManager.GetString(nameof(ViewUserAccountSignIn), resourceCulture);
 		public static string ViewUserActionAfrUnitChanged => ResourceManager.GetString(nameof(ViewUserActionAfrUnitChanged), resourceCulture);
@@ -93,5 +97,6 @@ namespace CyraNor.Properties {
 		public static string ViewUserPleaseSignIn => ResourceManager.GetString(nameof(ViewUserPleaseSignIn), resourceCulture);
 		public static string ViewUserSignInMessage => ResourceManager.GetString(nameof(ViewUserSignInMessage), resourceCulture);
 		public static string ViewUserSignInTitle => ResourceManager.GetString(nameof(ViewUserSignInTitle), resourceCulture);
+		public static string ViewValueAlarmTitle => ResourceManager.GetString(nameof(ViewValueAlarmTitle), resourceCulture);
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Android.Content;
 using Android.Graphics;
 using Android.Util;
@@ -23,8 +24,12 @@ namespace LanraRio
 		{
 		}
 
+		/// <summary>
+		/// The layout may give the scale's maximum (app:maximumValue) where the configuration does not.
+		/// </summary>
 		protected IndicatorView(Context context, IAttributeSet attrs) : base(context, attrs)
 		{
+			float.TryParse(attrs.GetAttributeValue("http://schemas.android.com/apk/res-auto", "maximumValue") ?? "100", NumberStyles.Float, CultureInfo.InvariantCulture, out maximumValue);
 		}
 
 		#region Properties

@@ -17,11 +17,12 @@ namespace LanraRio.Tests
 	public static class ServerStandIn
 	{
 		public static readonly string UsersPath = Path.Combine(Path.GetTempPath(), "lanrario-users-" + Guid.NewGuid() + ".xml");
+		public static readonly StandInServer Server;
 
 		static ServerStandIn()
 		{
 			File.Copy(Path.Combine(AppContext.BaseDirectory, "users.xml"), UsersPath);
-			StandInServer.Start(5080, UsersPath);
+			Server = StandInServer.Start(5080, UsersPath);
 			AppDomain.CurrentDomain.ProcessExit += (sender, e) => File.Delete(UsersPath);
 		}
 

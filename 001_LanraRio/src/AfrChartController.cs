@@ -11,7 +11,8 @@ namespace LanraRio
 	}
 
 	/// <summary>
-	/// Draws the log's AFR over time, one point a line of the log.
+	/// Draws the log's AFR over time: the whole log fits the chart, each point the average of its
+	/// share of the lines.
 	/// </summary>
 	public class AfrChartController
 	{
@@ -30,9 +31,21 @@ namespace LanraRio
 			view.ViewTitle = log.ToString();
 			StatusValuesConverter converter = log.GetStatusValuesConverter();
 			StatusValue afr = converter.StatusValues[StatusValueType.Afr];
+			int linesPerPoint = Math.Max(1, (int)Math.Ceiling(log.ValuePacketsCount / (float)ChartView.ValuesCount));
+			float sum = 0;
+			int count = 0;
 			while (converter.ConvertSingleLine())
 			{
-				view.AddChartValue(afr.Value, afr.MinimumValue, afr.MaximumValue);
+				sum += afr.Value;
+				if (++count == linesPerPoint)
+				{
+					view.AddChartValue(sum / count, afr.MinimumValue, afr.MaximumValue);
+					sum = count = 0;
+				}
+			}
+			if (count > 0)
+			{
+				view.AddChartValue(sum / count, afr.MinimumValue, afr.MaximumValue);
 			}
 		}
 	}

@@ -12,7 +12,7 @@ namespace LanraRio
 	/// </summary>
 	public class ChartView : View
 	{
-		const int ValuesCount = 30;
+		public const int ValuesCount = 30;
 		readonly List<float> values = new List<float>();
 		readonly Paint paint = new Paint { Color = Color.Green, StrokeWidth = 2, AntiAlias = true };
 

@@ -15,11 +15,6 @@ namespace CyraNor.Properties {
 			get { return resourceMan ?? (resourceMan = new ResourceManager("CyraNor.Properties.Resources", typeof(Resources).Assembly)); }
 		}
 
-		public static CultureInfo Culture {
-			get { return resourceCulture; }
-			set { resourceCulture = value; }
-		}
-
 		public static string ViewBankCommandChangeValueType => ResourceManager.GetString(nameof(ViewBankCommandChangeValueType), resourceCulture);
 		public static string ViewBankCommandSetAlarm => ResourceManager.GetString(nameof(ViewBankCommandSetAlarm), resourceCulture);
 		public static string ViewBankCommandShowAsOneAndOnly => ResourceManager.GetString(nameof(ViewBankCommandShowAsOneAndOnly), resourceCulture);

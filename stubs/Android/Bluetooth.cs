@@ -21,8 +21,6 @@ namespace Android.Bluetooth
 			get { return Environment.GetEnvironmentVariable("PHONE_BLUETOOTH") != "off"; }
 		}
 
-		public bool IsDiscovering { get; private set; }
-
 		public ICollection<BluetoothDevice> BondedDevices
 		{
 			get
@@ -41,14 +39,7 @@ namespace Android.Bluetooth
 		/// </summary>
 		public bool StartDiscovery()
 		{
-			IsDiscovering = IsEnabled;
-			return IsDiscovering;
-		}
-
-		public bool CancelDiscovery()
-		{
-			IsDiscovering = false;
-			return true;
+			return IsEnabled;
 		}
 	}
 

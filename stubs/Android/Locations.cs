@@ -27,7 +27,6 @@ namespace Android.Locations
 	public class LocationManager
 	{
 		public const string GpsProvider = "gps";
-		public const string NetworkProvider = "network";
 
 		static readonly Dictionary<ILocationListener, Timer> listeners = new Dictionary<ILocationListener, Timer>();
 
@@ -41,7 +40,7 @@ namespace Android.Locations
 			return provider == GpsProvider && !string.IsNullOrEmpty(Fix);
 		}
 
-		public Location GetLastKnownLocation(string provider)
+		Location GetFix(string provider)
 		{
 			if (!IsProviderEnabled(provider)) return null;
 			var latLon = Fix.Split(',');
@@ -61,7 +60,7 @@ namespace Android.Locations
 			if (!IsProviderEnabled(provider)) return;
 			lock (listeners)
 			{
-				listeners[listener] = new Timer(_ => listener.OnLocationChanged(GetLastKnownLocation(provider)),
+				listeners[listener] = new Timer(_ => listener.OnLocationChanged(GetFix(provider)),
 					null, 0, Math.Max(minTime, 1000));
 			}
 		}

@@ -16,9 +16,12 @@ namespace LanraRio
 			this.recipientsList = recipientsList;
 		}
 
+		/// <summary>
+		/// A position outside the list (-1 when nothing is selected) answers a recipient with no user name.
+		/// </summary>
 		public Recipient GetRecipient(int position)
 		{
-			return this.recipientsList[position];
+			return position >= 0 && position < this.recipientsList.Count ? this.recipientsList[position] : new Recipient();
 		}
 
 		/// <summary>

@@ -77,6 +77,10 @@ namespace LanraRio
 			get { return userManager.UserAvailable; }
 		}
 
+		/// <summary>
+		/// The recipients are announced too, so that the view has its list (empty until the first
+		/// exchange) from the start.
+		/// </summary>
 		public void ReadDataFromDatabase()
 		{
 			lock (messages)
@@ -84,6 +88,7 @@ namespace LanraRio
 				messages = database.ReadMessages();
 			}
 			FireMessagesChanged(0);
+			FireRecipientsChanged();
 		}
 
 		public List<Message> GetMessages()

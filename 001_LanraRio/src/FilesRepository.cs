@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using System.Xml.Serialization;
 using CyraNor;
 
@@ -78,9 +81,14 @@ namespace LanraRio
 				.OrderBy(m => m.DateTimeUTC.GetUTCDateTime()).ToList();
 		}
 
+		/// <summary>
+		/// Messages between the same pair within one second share an Id, so the file name adds a hash
+		/// of the content that stays the same across re-saves and runs.
+		/// </summary>
 		public void SaveMessage(Message message)
 		{
-			File.WriteAllText(Path.Combine(messagesPath, message.Id + ".txt"), message.Serialize());
+			var contentHash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(message.Content))).Substring(0, 8);
+			File.WriteAllText(Path.Combine(messagesPath, message.Id + "-" + contentHash + ".txt"), message.Serialize());
 		}
 		#endregion
 

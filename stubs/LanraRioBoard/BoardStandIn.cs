@@ -23,6 +23,8 @@
 // Engine logs hold status lines at the log speed (10 a second, 20 with fast scan speed); CAN logs hold the
 // raw frames seen on the bus (id 2 bytes big-endian, length, 8 data bytes). The ECU link needs an ECU and
 // is released to the dealer's tester in dealer mode; 'S', 'L', 'C' and 'E' need it.
+// As a board's memory would, the stand-in keeps counting its log numbers across starts: the next number is
+// kept in the temporary folder, in lanrario-board-<port> (not for port 0, a fresh board on any free port).
 // Start: dotnet run --project stubs/LanraRioBoard -- [port] [--program 2.05] [--old-board] [--dealer]
 //        [--no-ecu] [--bosch] [--v20171116]
 using System;
@@ -83,6 +85,7 @@ namespace LanraRioBoard
 		readonly Dictionary<int, Log> logs = new Dictionary<int, Log>();
 		readonly BoardOptions options;
 		readonly Timer ticker;
+		readonly string stateFile;
 		Version program;
 		bool dealerMode, keepClearedDTC, fastScanSpeed;
 		int logging, ticks, nextLogId = 1;
@@ -113,6 +116,8 @@ namespace LanraRioBoard
 			dealerMode = options.DealerMode;
 			engine.EcuType = options.Ecu;
 			engine.DataVersion = options.DataVersion;
+			stateFile = port > 0 ? Path.Combine(Path.GetTempPath(), "lanrario-board-" + port) : null;
+			if (stateFile != null && File.Exists(stateFile)) nextLogId = int.Parse(File.ReadAllText(stateFile));
 			listener = new TcpListener(IPAddress.Loopback, port);
 			listener.Start();
 			Port = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -210,6 +215,7 @@ namespace LanraRioBoard
 						DataVersion = logging == 1 ? engine.DataVersion : LogDataVersionType.CANbytes,
 						Speed = fastScanSpeed ? LogSpeedType.Fast : LogSpeedType.Normal
 					};
+					if (stateFile != null) File.WriteAllText(stateFile, nextLogId.ToString());
 					return new byte[0];
 				case 'X':
 					Check(logging != 0, "not logging");

@@ -47,7 +47,7 @@ namespace LanraRio.Tests
 			}
 			Host.Printed -= Print;
 			board?.Stop();
-			foreach (var name in new[] { "PHONE_DATA", "PHONE_PAIRED", "PHONE_BLUETOOTH", "PHONE_LOCATION" })
+			foreach (var name in new[] { "PHONE_DATA", "PHONE_PAIRED", "PHONE_BLUETOOTH", "PHONE_LOCATION", "PHONE_NETWORK" })
 			{
 				Environment.SetEnvironmentVariable(name, null);
 			}
@@ -333,11 +333,16 @@ namespace LanraRio.Tests
 			Environment.SetEnvironmentVariable("PHONE_LOCATION", "50.08,14.42");
 			Jana();
 			Launch();
+			SignIn("tomas");
+			Do("tab chat", "type chatSendMessageEditText hello", "tap chatSendMessageButton");
+			Assert.Contains("chatSendMessageEditText \"hello\"", string.Join("\n", Host.Screen()));
 			SignIn("anna");
 			Do("tab chat");
 			Do("item chatRecipientsSpinner " + Row("chatRecipientsSpinner", "\"jana (online)\""));
-			Do("type chatSendMessageEditText hello jana", "tap chatSendMessageButton");
-			WaitFor("\"anna → jana  ", "\"hello jana\"", "chatSendMessageEditText \"\"");
+			WaitUntil(() => DateTime.UtcNow.Millisecond < 500);
+			// Two messages of one second: both are kept after a restart.
+			Do("type chatSendMessageEditText hello jana", "tap chatSendMessageButton", "type chatSendMessageEditText hello again", "tap chatSendMessageButton");
+			WaitFor("\"anna → jana  ", "\"hello jana\"", "\"hello again\"", "chatSendMessageEditText \"\"");
 			var received = new List<Message>(Jana(new Message { From = "jana", To = "anna", Content = "hi anna" }).Last().Messages);
 			WaitUntil(() =>
 			{
@@ -347,6 +352,15 @@ namespace LanraRio.Tests
 			WaitFor("\"jana → anna  ", "\"hi anna\"", "notification 1: Sound", "toast: New messages received: ");
 			Do("item chatMessagesListView " + Row("chatMessagesListView", "\"hi anna\""));
 			WaitFor("tab map \"Map\" earth current", "camera 50.1,14.5 zoom 13");
+			Do("back");
+			Environment.SetEnvironmentVariable("PHONE_NETWORK", "off");
+			Launch();
+			WaitFor("needs an internet connection");
+			Do("ok", "tab chat");
+			var kept = Row("chatMessagesListView", "\"hi anna\"");
+			WaitFor("\"hello jana\"", "\"hello again\"");
+			Do("item chatMessagesListView " + kept);
+			Assert.Contains("tab chat \"Chat\" chat current", string.Join("\n", Host.Screen()));
 		}
 
 		[Fact]

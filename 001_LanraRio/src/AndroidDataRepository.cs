@@ -60,13 +60,12 @@ namespace LanraRio
 
 		#region Board program code
 		/// <summary>
-		/// The stream from the asset manager is never disposed; only the copy in memory is wrapped
-		/// in using.
+		/// Both the asset stream and the copy in memory are disposed.
 		/// </summary>
 		public Byte[] GetRequiredBoardProgramCode()
 		{
             string boardProgramCodeFileName = "LanraRioBT.hex";
-            Stream stream = assetManager.Open(boardProgramCodeFileName);
+            using(Stream stream = assetManager.Open(boardProgramCodeFileName))
             using(var memoryStream = new MemoryStream())
             {
                 stream.CopyTo(memoryStream);

@@ -1413,8 +1413,7 @@ namespace LanraRio
 			{
 				if (engineValues[statusValueType].AlarmActive)
 				{
-					// Index -1 is not used here; the one-and-only bank is animated through its own
-					// index within the collection.
+					// OneAndOnlyBankIndex is -1, the view's slot of the one-and-only display.
 					view.StartBankAnimation(banks.OneAndOnlyBankIndex);
 				}
 				else

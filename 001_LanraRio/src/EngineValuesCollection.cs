@@ -35,9 +35,9 @@ namespace LanraRio
 		{
 			set
 			{
+				// The handler moves from the previous configuration, so each change applies once.
+				if (configuration != null) configuration.Changed -= HandleConfiguartionChanged;
 				configuration = value;
-				// Each assignment adds one more handler, so assigning the same configuration twice
-				// makes every change apply twice.
 				configuration.Changed += HandleConfiguartionChanged;
 				SetUserConfiguration(configuration);
 			}

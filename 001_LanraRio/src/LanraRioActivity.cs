@@ -171,7 +171,7 @@ namespace LanraRio
             // FindFragmentByTag reuses the restored fragment, so there is never a second map.
             InitializeMapFragment();
             // Until the fragment's map is ready, this can leave map null. OnPause and OnResume
-            // then dereference map without a check.
+            // then leave the marker handler alone.
             SetupMapIfNeeded();
             // The controller is created last, after every view and the map fragment exist. It
             // subscribes to this activity's events and may call back into the UI straight away.
@@ -195,14 +195,14 @@ namespace LanraRio
             base.OnPause();
             // The handler is detached in OnPause so that each OnResume attaches it once. Without
             // the detach, markers would fire MapUserClicked several times after repeated resumes.
-            map.MarkerClick -= MapOnMarkerClick;
+            if (map != null) map.MarkerClick -= MapOnMarkerClick;
         }
 
         protected override void OnResume()
         {
             base.OnResume();
             SetupMapIfNeeded();
-            map.MarkerClick += MapOnMarkerClick;
+            if (map != null) map.MarkerClick += MapOnMarkerClick;
         }
 
         private void MapOnMarkerClick(object sender, GoogleMap.MarkerClickEventArgs markerClickEventArgs)

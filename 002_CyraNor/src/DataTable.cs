@@ -51,10 +51,11 @@ namespace CyraNor {
 		}
 
 		/// <summary>
-		/// Sections start at multiples of their length, as DataTableAxis counts them.
+		/// Sections start at the minimum and at multiples of their length after it, as
+		/// DataTableAxis counts them.
 		/// </summary>
 		static string GetSectionStartFormatted(StatusValue axisValue, int section) {
-			axisValue.BaseValue = section * (axisValue.BaseMaximumValue - axisValue.BaseMinimumValue) / SectionsCount;
+			axisValue.BaseValue = axisValue.BaseMinimumValue + section * (axisValue.BaseMaximumValue - axisValue.BaseMinimumValue) / SectionsCount;
 			return axisValue.ValueFormatted;
 		}
 

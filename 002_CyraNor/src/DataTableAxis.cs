@@ -17,9 +17,9 @@ namespace CyraNor {
 			get { return sectionIndex; }
 		}
 		private void CalculateSectionIndex() {
-            // Example: a range of 0 to 100 split into 4 sections gives a length of 25, so 60 falls
+            // Example: a range of 20 to 100 split into 4 sections gives a length of 20, so 60 falls
             // in section 2.
-            sectionIndex = (int)Math.Floor((StatusValue.Value / SectionLength));
+            sectionIndex = (int)Math.Floor(((StatusValue.Value - StatusValue.MinimumValue) / SectionLength));
 			// The maximum value lands exactly at index SectionsCount, so it is folded into the
 			// last section.
 			if (sectionIndex == SectionsCount) sectionIndex--;

@@ -243,8 +243,8 @@ namespace CyraNor
             if (text == null)
                 return null;
             string res = text;
-            // When the length equals maxCharacters, the text is still cut and gets the dots.
-            if (res.Length >= maxCharacters)
+            // Only a text longer than maxCharacters is cut and gets the dots.
+            if (res.Length > maxCharacters)
             {
                 // The padding space lets a last word that ends exactly at the limit count as
                 // complete.

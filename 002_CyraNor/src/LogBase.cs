@@ -73,8 +73,8 @@ namespace CyraNor {
 
 
         /// <summary>
-        /// Hands the raw bytes to the converter and then drops ValuesData, so a second call, or
-        /// GetCsvData afterwards, works without the data.
+        /// Hands the raw bytes to the converter and keeps ValuesData, so a second call, or
+        /// GetCsvData afterwards, works on the same data.
         /// </summary>
         public StatusValuesConverter GetStatusValuesConverter() {
             StatusValuesConverter statusValuesConverter = new StatusValuesConverter();
@@ -84,7 +84,6 @@ namespace CyraNor {
             statusValuesConverter.Speed = this.SpeedType;
 
             statusValuesConverter.InitializeConversion(this.ValuesData);
-            ValuesData = null;
 
             return statusValuesConverter;
         }

@@ -86,10 +86,9 @@ namespace CyraNor {
 
 
             remoteDeviceToSend.OnlineLocationTurnedOn = OnlineLocationTurnedOn;
-            // The pending ClearDTC flag is passed on only when location sharing is off; while it
-            // is on, the flag stays set here.
+            // The location is passed on while sharing is on; the pending ClearDTC flag always.
             if (OnlineLocationTurnedOn) remoteDeviceToSend.Location = Location;
-            else lock (ClearDTCCommand) {
+            lock (ClearDTCCommand) {
                 // A command's Executing flag is copied to the reply and cleared here under the
                 // same lock, so each request is sent only once.
                 if (ClearDTCCommand.Executing) {

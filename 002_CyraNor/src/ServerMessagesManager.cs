@@ -22,9 +22,8 @@ namespace CyraNor
         {
             lock (this)
             {
-                // The live list is returned, not a copy, so callers reading it later are outside
-                // the lock.
-                return toTransfer;
+                // A copy is returned, so callers reading it later see no Transfer in progress.
+                return new List<Message>(toTransfer);
             }
         }
         //Messages for user given as parameter are extracted and sent to this user

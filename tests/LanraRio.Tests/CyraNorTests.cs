@@ -121,12 +121,16 @@ namespace LanraRio.Tests
 		{
 			var configuration = new Configuration { DecimalSeparatorType = DecimalSeparatorType.Comma };
 			var log = new TestLog { EcuType = LogEcuType.Siemens, DataVersionType = LogDataVersionType.v20160315, SerialNumber = "S1" };
-			log.ValuesData = SiemensLine.Concat(SiemensLine).ToArray();
+			var lowPressureLine = (byte[])SiemensLine.Clone();
+			lowPressureLine[4] = 240;
+			lowPressureLine[5] = 0;
+			log.ValuesData = SiemensLine.Concat(SiemensLine).Concat(lowPressureLine).ToArray();
+			Assert.True(log.GetStatusValuesConverter().ConvertSingleLine());
 
 			var table = Encoding.UTF8.GetString(log.GetTableCsvData(StatusValueType.Afr, configuration)).Split("\r\n");
 			Assert.Equal("S1_7_AFR.csv", log.GetTableCsvFileName(StatusValueType.Afr));
-			Assert.StartsWith("Lambda / RPM [rpm] \\ Pressure [kPa];0,0;25,5;", table[0]);
-			Assert.Equal("0;;;;;0,77;;;;;", table[1]);
+			Assert.StartsWith("Lambda / RPM [rpm] \\ Pressure [kPa];-3,5;22,0;", table[0]);
+			Assert.Equal("0;;0,77;;;0,77;;;;;", table[1]);
 
 			var lines = Encoding.UTF8.GetString(log.GetCsvData(configuration)).Split("\r\n");
 			Assert.Equal("Timestamp;RPM [rpm];Pressure [kPa];Ignition angle [°];Throttle [%];Lambda;Engine temp [℃];Intake temp [℃];"
@@ -156,6 +160,10 @@ namespace LanraRio.Tests
 
 			var again = devices.UpdateDeviceStatusAndGetDevices(new RemoteDevice { UserName = "bob", Messages = new List<Message>() });
 			Assert.Empty(again.Last().Messages);
+
+			devices.GetDevice("anna").ClearDTCCommand.Executing = true;
+			var toAnna = devices.UpdateDeviceStatusAndGetDevices(new RemoteDevice { UserName = "anna", OnlineLocationTurnedOn = true, Messages = new List<Message>() });
+			Assert.True(toAnna.Last().ClearDTCCommand.Executing);
 		}
 	}
 }

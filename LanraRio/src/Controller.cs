@@ -138,15 +138,15 @@ namespace LanraRio
 		/// </summary>
 		void HandleMapUserClicked(string username)
 		{
-			var d = remoteDevicesManager.GetDevice(username);
+			var remoteDevice = remoteDevicesManager.GetDevice(username);
 
-			if (d != null)
+			if (remoteDevice != null)
 			{
 				var messageFormat = Properties.Resources.ViewMapUserInfoMessage;
 				string message = string.Format(messageFormat, Environment.NewLine, 
-					d.UserName + (d.Online ? Properties.Resources.ViewChatRecipientOnlineMarker : ""),
-					d.Location.Latitude.ToString(), d.Location.Longitude.ToString(), 
-					d.Location.LastUpdateDateUTC.GetLocalDateTime().ToString("yyyy-MM-dd HH:mm"));
+					remoteDevice.UserName + (remoteDevice.Online ? Properties.Resources.ViewChatRecipientOnlineMarker : ""),
+					remoteDevice.Location.Latitude.ToString(), remoteDevice.Location.Longitude.ToString(), 
+					remoteDevice.Location.LastUpdateDateUTC.GetLocalDateTime().ToString("yyyy-MM-dd HH:mm"));
 
 				var dialogSettings = new DialogSettings()
 				{
@@ -1216,11 +1216,11 @@ namespace LanraRio
 
 		void HandleSelectUserActionChild(UserAction parentUserAction)
 		{
-			var childrenUserActionsListString =
+			var childrenUserActionsList =
 				userActions.GetChildrenUserActionsList(parentUserAction);
 
 			view.ShowUserActionChildren(GetResString(parentUserAction.NameResourceId),
-			                            childrenUserActionsListString);
+			                            childrenUserActionsList);
 		}
 
 		/// <summary>
@@ -1481,9 +1481,9 @@ namespace LanraRio
 			}
 			else
 			{
-				// Index -1 stands for the one-and-only display slot, as in SetBankValue and
-				// SetBankLabel. Its animation is stopped when that display is hidden.
-				view.StopBankAnimation(-1);
+				// The one-and-only display slot, as in SetBankValue and SetBankLabel. Its animation
+				// is stopped when that display is hidden.
+				view.StopBankAnimation(banks.OneAndOnlyBankIndex);
 			}
 		}
 
@@ -1637,7 +1637,7 @@ namespace LanraRio
 			{
 				var statusValue = engineStatusInquirer.Values[banks.OneAndOnlyBank.ValueType];
 
-				view.SetBankValue(-1, statusValue.ValueFormattedWithUnit);
+				view.SetBankValue(banks.OneAndOnlyBankIndex, statusValue.ValueFormattedWithUnit);
 				view.AddChartValue(statusValue.Value, statusValue.MinimumValue, statusValue.MaximumValue);
 			}
 			else
@@ -1671,10 +1671,10 @@ namespace LanraRio
 				}
 			}
 
-			// The one-and-only slot is labelled separately, with index -1.
+			// The one-and-only slot is labelled separately, with its own index.
 			if (banks.IsOneAndOnlyBankSelected)
 			{
-				view.SetBankLabel(-1, 
+				view.SetBankLabel(banks.OneAndOnlyBankIndex, 
 					engineStatusInquirer.Values[banks.OneAndOnlyBank.ValueType].Label);
 			}
 		}
@@ -1883,24 +1883,18 @@ namespace LanraRio
 		public ValueAlarmController CreateValueAlarmController(ValueAlarmActivity activity, int bankIndex)
 		{
 			// Passes the live value object for the bank's current type, not a copy of its reading.
-			var controller = new ValueAlarmController(activity, 
+			return new ValueAlarmController(activity, 
 				engineStatusInquirer.Values[banks.GetValueType(bankIndex)]);
-
-			return controller;
 		}
 
 		public LambdaCalibrationController CreateLambdaCalibrationController(LambdaCalibrationActivity activity)
 		{
-			var controller = new LambdaCalibrationController(activity, configuration);
-
-			return controller;
+			return new LambdaCalibrationController(activity, configuration);
 		}
 
 		public AfrChartController CreateAfrChartController(AfrChartActivity activity, int logIndex)
 		{
-			var controller = new AfrChartController(activity, logs.GetLogWithValues(logIndex));
-
-			return controller;
+			return new AfrChartController(activity, logs.GetLogWithValues(logIndex));
 		}
 
 		void ViewShowLogs()

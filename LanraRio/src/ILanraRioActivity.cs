@@ -60,7 +60,7 @@ namespace LanraRio
 		void StartBankAnimation(int bankIndex);
 		void StopBankAnimation(int bankIndex);
 		void ShowLogsList(List<Log> logsList);
-		void ShowLogCommands(string logsCommandsTitle, string[] logsList);
+		void ShowLogCommands(string logsCommandsTitle, string[] commandsList);
 		void ShowDeleteLogConfirmDialog(DialogSettings dialogSettings);
 		void ShowProgressDialog(string title, string message, bool indeterminate, int maxProgress);
 		void IncrementProgressBy(int progress);

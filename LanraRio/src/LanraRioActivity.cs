@@ -786,7 +786,7 @@ namespace LanraRio
         public void ShowValueAlarmView()
         {
             var intent = new Intent(this, typeof(ValueAlarmActivity));
-            intent.PutExtra("BankIndex", selectedBankIndex);
+            intent.PutExtra(ValueAlarmActivity.BankIndex, selectedBankIndex);
             // The chosen bank travels in the intent so the alarm screen knows which one it edits.
             // The saved value comes back through OnActivityResult under RequestCode.AlarmValue.
             StartActivityForResult(intent, (int)RequestCode.AlarmValue);
@@ -812,7 +812,7 @@ namespace LanraRio
                             // The bank index is taken from selectedBankIndex at return time rather
                             // than from the intent, so another bank click in between would
                             // redirect the alarm. data is only read when the result is Ok.
-                            BankValueAlarmViewSaveButtonClicked(selectedBankIndex, data.Extras.GetFloat("AlarmValue"));
+                            BankValueAlarmViewSaveButtonClicked(selectedBankIndex, data.Extras.GetFloat(ValueAlarmActivity.AlarmValue));
                         }
                     }
                     break;
@@ -881,9 +881,9 @@ namespace LanraRio
             RunOnUiThread(() => logsListView.Adapter = new LogsListAdapter(this, logsList));
         }
 
-        public void ShowLogCommands(string logsCommandsTitle, string[] logsList)
+        public void ShowLogCommands(string logsCommandsTitle, string[] commandsList)
         {
-            ShowItemsList(logsCommandsTitle, logsList, HandleLogCommandSelected);
+            ShowItemsList(logsCommandsTitle, commandsList, HandleLogCommandSelected);
         }
 
         private void HandleLogCommandSelected(object sender, DialogClickEventArgs e)
@@ -1180,10 +1180,10 @@ namespace LanraRio
 
         public void ShowDialogWithLocationSourceSettings(DialogSettings dialogSetting)
         {
-            ShowConfirmDialog(dialogSetting, ShowDialogWithLocationSourceSettings);
+            ShowConfirmDialog(dialogSetting, ConfirmLocationSourceSettingsDialogHandler);
         }
 
-        private void ShowDialogWithLocationSourceSettings(object sender, DialogClickEventArgs e)
+        private void ConfirmLocationSourceSettingsDialogHandler(object sender, DialogClickEventArgs e)
         {
             var intent = new Intent(Android.Provider.Settings.ActionLocationSourceSettings);
             // The location settings screen opens only from the confirm button. Its result is
@@ -1249,8 +1249,7 @@ namespace LanraRio
                         selectedRecipient = chatRecipientsAdapter.GetRecipient(selectedRecipientPosition);
                     }
 
-                    var chatRecipientsAdapterUpdated = new ChatRecipientsAdapter(this, recipientsList);
-                    chatRecipientsSpinner.Adapter = chatRecipientsAdapterUpdated;
+                    chatRecipientsSpinner.Adapter = new ChatRecipientsAdapter(this, recipientsList);
 
                     if (selectedRecipient != null)
                     {
@@ -1329,7 +1328,6 @@ namespace LanraRio
 
         public void PlaySoundNotification()
         {
-            var notificationManager = (NotificationManager)GetSystemService(Context.NotificationService);
             var notification = new Notification();
             // The notification has no content and exists only for the default sound and a cyan
             // light blinking 500 ms on and 500 ms off. AutoCancel clears it when tapped.

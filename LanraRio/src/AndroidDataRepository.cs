@@ -176,8 +176,7 @@ namespace LanraRio
             // numbers run 0, 1, 2 with no gaps.
             foreach(RoleName roleName in Enum.GetValues(typeof(RoleName)))
             {
-                bool value = sharedPreferences.GetBoolean(userManager.GetRoleKey(roleName), false);
-                rolesFromPreferences.Add(value);
+                rolesFromPreferences.Add(sharedPreferences.GetBoolean(userManager.GetRoleKey(roleName), false));
             }
 
             userManager.User.Roles = rolesFromPreferences.ToArray();
@@ -209,15 +208,11 @@ namespace LanraRio
                 editor.PutString(userManager.PasswordId, "");
             }
 
-            RoleName roleName;
-            bool value;
             for(int i = 0; i < userManager.User.Roles.Length; i++)
             {
-                value = userManager.User.Roles[i];
                 // Here the array index is cast back to RoleName. This mirrors the load order above
                 // and needs the same 0-based, gap-free numbering.
-                roleName = (RoleName)i;
-                editor.PutBoolean(userManager.GetRoleKey(roleName), value);
+                editor.PutBoolean(userManager.GetRoleKey((RoleName)i), userManager.User.Roles[i]);
             }
             
             editor.PutString(userManager.LastRolesRefreshTimeId, userManager.LastRolesRefreshTime.ToString());

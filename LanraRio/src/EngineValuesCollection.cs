@@ -75,9 +75,9 @@ namespace LanraRio
 			}
 		}
 
-		public float GetBaseValueAlarm(StatusValueType statusValue)
+		public float GetBaseValueAlarm(StatusValueType statusValueType)
 		{
-			return this.StatusValues[statusValue].AlarmBaseValue;
+			return this.StatusValues[statusValueType].AlarmBaseValue;
 		}
 
 		/// <summary>

@@ -116,7 +116,7 @@ namespace LanraRio
 
 		public void SetProgress()
 		{
-			((ProgressBar)FindViewById<SeekBar>(Resource.Id.alarmScale)).Progress = (int)Math.Round
+			FindViewById<SeekBar>(Resource.Id.alarmScale).Progress = (int)Math.Round
 				((alarmValue - minimumValue) * scaleLength / (maximumValue - minimumValue));
 		}
 

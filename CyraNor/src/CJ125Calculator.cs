@@ -100,7 +100,7 @@ namespace CyraNor
         public float CalculateVoltageFromADC_V(short adc)
         {
             // Scales a 10-bit count (0 to 1023) to a 6.6 V range, so 1023 maps to 6.6 V.
-            return 6.6f * (float)adc / 1023;
+            return 6.6f * adc / 1023;
         }
 
         /// <summary>

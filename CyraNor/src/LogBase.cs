@@ -126,23 +126,23 @@ namespace CyraNor {
             return string.Format("{0}_{1}_{2}.csv", this.SerialNumber,Id, statusValueType.ToString().ToUpper());
         }
         public byte[] GetCsvData(Configuration userConfiguration) {
-            CsvConverter cvsConverter = new CsvConverter();
+            CsvConverter csvConverter = new CsvConverter();
             StatusValuesConverter valuesConverter = GetInitializedDataConverter(userConfiguration);
             // The configuration is also set on the converter's values so that labels and units
             // follow the user's settings in the CSV.
             valuesConverter.StatusValues.SetUserConfiguration(userConfiguration);
 
-			cvsConverter.Convert(valuesConverter);
-            return cvsConverter.ConvertedLinesAsBytes;
+			csvConverter.Convert(valuesConverter);
+            return csvConverter.ConvertedLinesAsBytes;
         }
         public byte[] GetTableCsvData(StatusValueType statusValueType, Configuration userConfiguration)
         {
-            CsvConverter cvsConverter = new CsvConverter();
+            CsvConverter csvConverter = new CsvConverter();
 			DataTable dataTable=GetDataTable(statusValueType, userConfiguration);
 			dataTable.SetUserConfiguration(userConfiguration);
 			
-			cvsConverter.Convert(dataTable);
-			return cvsConverter.ConvertedLinesAsBytes;
+			csvConverter.Convert(dataTable);
+			return csvConverter.ConvertedLinesAsBytes;
         }
         public DataTable GetDataTable(StatusValueType statusValueType, Configuration userConfiguration) {
             DataTable dataTable = new DataTable();

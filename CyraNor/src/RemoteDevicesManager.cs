@@ -160,12 +160,12 @@ namespace CyraNor
             // messagesManager has to be set through the MessagesManager property before this is
             // called.
             var sendingMessages = messagesManager.Transfer(updatedRemoteDevice.UserName, updatedRemoteDevice.Messages);
-            RemoteDevice tmp = myOwn.UpdateFromRemoteDevice(updatedRemoteDevice);
-            tmp.Messages = sendingMessages;
+            RemoteDevice deviceToSend = myOwn.UpdateFromRemoteDevice(updatedRemoteDevice);
+            deviceToSend.Messages = sendingMessages;
 
             // Built after the update so that the caller's own entry is the one appended last.
             List<RemoteDevice> otherDevices = GetOtherDevices(updatedRemoteDevice.UserName);
-            otherDevices.Add(tmp);
+            otherDevices.Add(deviceToSend);
 
             otherDevices.ForEach(d => d.SetOnlineBasedOnLastUpdateDate());
 

@@ -53,9 +53,9 @@ namespace CyraNor {
             StatusValues.Add(StatusValueType.DtcCode, new StatusValue { BaseLabel = "Check engine", BaseUnit = "", TextType = true,BaseMinimumValue = 0f, BaseMaximumValue = 1f });
             // The "COLD" text is set up, but SpecialValueType No leaves it unused.
             StatusValues.Add(StatusValueType.Egt, new StatusValue { BaseLabel = "EGT", BaseUnit = "℃", BaseMinimumValue = 0, BaseMaximumValue = 1100, DefaultBaseAlarmValue = 900, BaseDecimals = 0, SpecialValueType = UseSpecialValueType.No, SpecialValueTrigger = 500, SpecialValue = "COLD" });
-            // 2147483647 is int.MaxValue, so any non-negative int counter fits in the range.
-            StatusValues.Add(StatusValueType.Timestamp, new StatusValue { BaseLabel = "Timestamp", Computable = true, BaseUnit = "", BaseMinimumValue = 0f, BaseMaximumValue = 2147483647, BaseDecimals = 2, SpecialValueType = UseSpecialValueType.No});
-            StatusValues.Add(StatusValueType.NoiseLevel, new StatusValue { BaseLabel = "Noise level", Computable = false, BaseUnit = "", BaseMinimumValue = 0f, BaseMaximumValue = 2147483647, BaseDecimals = 0, SpecialValueType = UseSpecialValueType.No });
+            // Any non-negative int counter fits in the range.
+            StatusValues.Add(StatusValueType.Timestamp, new StatusValue { BaseLabel = "Timestamp", Computable = true, BaseUnit = "", BaseMinimumValue = 0f, BaseMaximumValue = int.MaxValue, BaseDecimals = 2, SpecialValueType = UseSpecialValueType.No});
+            StatusValues.Add(StatusValueType.NoiseLevel, new StatusValue { BaseLabel = "Noise level", Computable = false, BaseUnit = "", BaseMinimumValue = 0f, BaseMaximumValue = int.MaxValue, BaseDecimals = 0, SpecialValueType = UseSpecialValueType.No });
             StatusValues.Add(StatusValueType.Memory, new StatusValue { BaseLabel = "Memory", BaseUnit = "", TextType = true });
 
             StatusValues.Add(StatusValueType.FuelPressure, new StatusValue { BaseLabel = "Fuel pressure", BaseUnit = "kPa", BaseMinimumValue = 0, BaseMaximumValue = 1001 });

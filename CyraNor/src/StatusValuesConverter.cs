@@ -260,9 +260,9 @@ namespace CyraNor
             return engineTemp * 88 / 103 * 91 / 95;
         }
 
-        float CorrectBoshTempExhaust(float engineTemp)
+        float CorrectBoshTempExhaust(float exhaustTemp)
         {
-            return engineTemp * 50 / 59 * 28 / 25;
+            return exhaustTemp * 50 / 59 * 28 / 25;
         }
 
         float CorrectTemp(float engineTemp, float zeroCorrectionPoint, float value, float correctValue)

@@ -254,8 +254,6 @@ namespace Android.Content
 
 		public Intent PutExtra(string name, int value) => Put(name, value);
 		public Intent PutExtra(string name, float value) => Put(name, value);
-		public Intent PutExtra(string name, string value) => Put(name, value);
-		public Intent PutExtra(string name, bool value) => Put(name, value);
 
 		Intent Put(string name, object value)
 		{
@@ -287,8 +285,6 @@ namespace Android.OS
 		T Get<T>(string key) => Values.TryGetValue(key, out var value) && value is T ? (T)value : default(T);
 		public int GetInt(string key) => Get<int>(key);
 		public float GetFloat(string key) => Get<float>(key);
-		public string GetString(string key) => Get<string>(key);
-		public bool GetBoolean(string key) => Get<bool>(key);
 	}
 
 	public static class Process

@@ -77,11 +77,6 @@ namespace Android.Bluetooth
 			client.Connect(hostPort[0], int.Parse(hostPort[1]));
 		}
 
-		public bool IsConnected
-		{
-			get { return client != null && client.Connected; }
-		}
-
 		public Stream InputStream
 		{
 			get { return client.GetStream(); }
@@ -108,11 +103,9 @@ namespace Java.Util
 {
 	public class UUID
 	{
-		public string Value { get; private set; }
-
 		public static UUID FromString(string value)
 		{
-			return new UUID { Value = value };
+			return new UUID();
 		}
 	}
 }

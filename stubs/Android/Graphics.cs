@@ -26,8 +26,6 @@ namespace Android.Graphics
 		public static Color White => new Color(255, 255, 255);
 		public static Color Red => new Color(255, 0, 0);
 		public static Color Green => new Color(0, 255, 0);
-		public static Color Blue => new Color(0, 0, 255);
-		public static Color Yellow => new Color(255, 255, 0);
 		public static Color Cyan => new Color(0, 255, 255);
 
 		public static implicit operator int(Color color) => color.A << 24 | color.R << 16 | color.G << 8 | color.B;
@@ -72,7 +70,6 @@ namespace Android.Graphics
 
 		static string At(float x, float y) => Views.View.Number(x) + "," + Views.View.Number(y);
 
-		public void DrawColor(Color color) => Drawn.Add("color " + color);
 		public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint) => Drawn.Add("bitmap " + bitmap.Name + " at " + At(left, top));
 		public void DrawText(string text, float x, float y, Paint paint) => Drawn.Add("text " + Views.View.Quote(text) + " at " + At(x, y) + " " + paint.Color);
 		public void DrawLine(float startX, float startY, float stopX, float stopY, Paint paint) => Drawn.Add("line " + At(startX, startY) + "-" + At(stopX, stopY) + " " + paint.Color);

@@ -113,7 +113,6 @@ namespace Android.Views
 			dirty = true;
 		}
 
-		public void PostInvalidate() => App.Host.Post(() => dirty = true);
 		public View FindViewById(int id) => All().FirstOrDefault(v => v.Id == id);
 		public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
 		internal virtual IEnumerable<View> All() => new[] { this };

@@ -148,7 +148,7 @@ namespace Android.Widget
 				if (current >= 0) tabs[current].Content.Visibility = ViewStates.Gone;
 				current = value;
 				tabs[current].Content.Visibility = ViewStates.Visible;
-				TabChanged?.Invoke(this, new TabChangeEventArgs { TabId = CurrentTabTag });
+				TabChanged?.Invoke(this, new TabChangeEventArgs());
 			}
 		}
 
@@ -191,10 +191,7 @@ namespace Android.Widget
 			}
 		}
 
-		public class TabChangeEventArgs : EventArgs
-		{
-			public string TabId { get; internal set; }
-		}
+		public class TabChangeEventArgs : EventArgs { }
 	}
 
 	public interface IAdapter
@@ -270,8 +267,6 @@ namespace Android.Widget
 		{
 			public int Position { get; internal set; }
 		}
-
-		public class ItemSelectedEventArgs : ItemClickEventArgs { }
 	}
 
 	public class ListView : AdapterView
@@ -301,14 +296,12 @@ namespace Android.Widget
 		}
 
 		public int SelectedItemPosition { get; private set; } = -1;
-		public event EventHandler<ItemSelectedEventArgs> ItemSelected;
 
 		public void SetSelection(int position, bool animate)
 		{
 			Touch();
 			if (position == SelectedItemPosition || !Has(position)) return;
 			SelectedItemPosition = position;
-			ItemSelected?.Invoke(this, new ItemSelectedEventArgs { Position = position });
 		}
 
 		internal override string Chosen(int position)

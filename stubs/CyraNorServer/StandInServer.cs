@@ -40,11 +40,6 @@ namespace CyraNorServer
 			return server;
 		}
 
-		public void Stop()
-		{
-			listener.Close();
-		}
-
 		public static void Main(string[] args)
 		{
 			int port = args.Length > 0 ? int.Parse(args[0]) : 5080;

@@ -48,20 +48,20 @@ namespace LanraRioBoard
 
 		public static BoardOptions Parse(string[] args)
 		{
-			var o = new BoardOptions();
+			var options = new BoardOptions();
 			for (int i = 0; i < args.Length; i++)
 			{
 				switch (args[i])
 				{
-					case "--program": o.Program = args[++i]; break;
-					case "--old-board": o.Program = "1.20"; break;
-					case "--dealer": o.DealerMode = true; break;
-					case "--no-ecu": o.NoEcu = true; break;
-					case "--bosch": o.Ecu = LogEcuType.Bosch; break;
-					case "--v20171116": o.DataVersion = LogDataVersionType.v20171116; break;
+					case "--program": options.Program = args[++i]; break;
+					case "--old-board": options.Program = "1.20"; break;
+					case "--dealer": options.DealerMode = true; break;
+					case "--no-ecu": options.NoEcu = true; break;
+					case "--bosch": options.Ecu = LogEcuType.Bosch; break;
+					case "--v20171116": options.DataVersion = LogDataVersionType.v20171116; break;
 				}
 			}
-			return o;
+			return options;
 		}
 	}
 
@@ -189,7 +189,7 @@ namespace LanraRioBoard
 			}
 		}
 
-		byte[] Handle(char command, byte[] p)
+		byte[] Handle(char command, byte[] payload)
 		{
 			switch (command)
 			{
@@ -206,8 +206,8 @@ namespace LanraRioBoard
 				case 'L':
 					NeedEcu();
 					Check(logging == 0, "already logging");
-					Check(p.Length == 1 && p[0] < 4, "unknown log type");
-					logging = p[0] + 1;
+					Check(payload.Length == 1 && payload[0] < 4, "unknown log type");
+					logging = payload[0] + 1;
 					log = new Log
 					{
 						Id = nextLogId++, Start = DateTime.UtcNow,
@@ -226,11 +226,11 @@ namespace LanraRioBoard
 					return Text(string.Join("\n", logs.Values.Select(l => string.Join(";", l.Id, l.Type, l.DataVersion,
 						engine.EcuType, l.Speed, l.Data.Length, l.Start.ToString("yyyy-MM-dd HH:mm:ss")))));
 				case 'R':
-					var data = FindLog(p).Data.ToArray();
-					int offset = Math.Min(BitConverter.ToInt32(p, 2), data.Length);
+					var data = FindLog(payload).Data.ToArray();
+					int offset = Math.Min(BitConverter.ToInt32(payload, 2), data.Length);
 					return data.Skip(offset).Take(4096).ToArray();
 				case 'D':
-					logs.Remove(FindLog(p).Id);
+					logs.Remove(FindLog(payload).Id);
 					return new byte[0];
 				case 'C':
 					NeedEcu();
@@ -240,21 +240,21 @@ namespace LanraRioBoard
 					engine.Dtc.Clear();
 					return new byte[0];
 				case 'M':
-					Check(p.Length == 2 && p[0] < 3, "unknown mode");
-					if (p[0] == 0) fastScanSpeed = p[1] == 1;
-					else if (p[0] == 1) dealerMode = p[1] == 1;
-					else keepClearedDTC = p[1] == 1;
-					return new[] { p[1] };
+					Check(payload.Length == 2 && payload[0] < 3, "unknown mode");
+					if (payload[0] == 0) fastScanSpeed = payload[1] == 1;
+					else if (payload[0] == 1) dealerMode = payload[1] == 1;
+					else keepClearedDTC = payload[1] == 1;
+					return new[] { payload[1] };
 				case 'U':
 					Check(program >= new Version(2, 0), "this board cannot be updated");
 					Check(logging == 0, "logging");
-					updateProgram = new Version(p[0], p[1]);
-					updateSize = BitConverter.ToInt32(p, 2);
+					updateProgram = new Version(payload[0], payload[1]);
+					updateSize = BitConverter.ToInt32(payload, 2);
 					update = new MemoryStream();
 					return new byte[0];
 				case 'W':
 					Check(update != null, "no update begun");
-					update.Write(p);
+					update.Write(payload);
 					return BitConverter.GetBytes((int)update.Length);
 				case 'F':
 					Check(update != null && update.Length == updateSize && IsIntelHex(update.ToArray()), "invalid program image");
@@ -276,10 +276,10 @@ namespace LanraRioBoard
 			}
 		}
 
-		Log FindLog(byte[] p)
+		Log FindLog(byte[] payload)
 		{
-			Check(p.Length >= 2 && logs.ContainsKey(BitConverter.ToUInt16(p, 0)), "no such log");
-			return logs[BitConverter.ToUInt16(p, 0)];
+			Check(payload.Length >= 2 && logs.ContainsKey(BitConverter.ToUInt16(payload, 0)), "no such log");
+			return logs[BitConverter.ToUInt16(payload, 0)];
 		}
 
 		void NeedEcu()
